@@ -1,0 +1,11 @@
+namespace Telerik.FileManager.Configuration
+{
+    /// <summary>
+    /// Deny is 0, so an unset action defaults to deny.
+    /// </summary>
+    public enum ImpersonationRuleAction
+    {
+        Allow = 1,
+        Deny = 0
+    }
+}
