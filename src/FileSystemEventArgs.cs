@@ -8,7 +8,7 @@ namespace Telerik.FileManager
 		private FileSystemObjectType objectType;
 
 		public FileSystemEventArgs(string path)
-			: this(path, FileSystemObjectType.FileSystemObject)
+			: this(path, FileSystemObjectType.Unknown)
 		{
 		}
 

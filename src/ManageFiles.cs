@@ -778,9 +778,9 @@ namespace Telerik.FileManager
             if (String.IsNullOrEmpty(selectedFolderName))
             {
                 // The default is the physical path of the application root with any trailing
-                // backslash removed, for example "C:\site\" becomes "C:\site". This needs a live
+                // separator removed, for example "C:\site\" becomes "C:\site". This needs a live
                 // HttpContext.
-                this.selectedFolderName = System.Web.Hosting.HostingEnvironment.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath).TrimEnd('\\');
+                this.selectedFolderName = System.Web.Hosting.HostingEnvironment.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
             }
             // All three children start from the same folder so that the breadcrumbs, the listing
             // and the upload target agree.
@@ -905,6 +905,7 @@ namespace Telerik.FileManager
             // control state.
             this.selectedFolderName = e.Path;
             Refresh();
+            OnSelectedFolderChanged(new FileSystemEventArgs(e.Path));
         }
 
         void Control_FolderStructureChanged(object sender, FolderStructureEventArgs e)
@@ -929,6 +930,7 @@ namespace Telerik.FileManager
             // persists in control state for later pastes.
             this.clipboard = e.Items;
             Refresh();
+            OnClipboardChanged(EventArgs.Empty);
         }
 
         void Control_FileUpload(object sender, EventArgs e)

@@ -140,7 +140,7 @@ namespace Telerik.FileManager.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} {1} was deleted.
+        ///   Looks up a localized string similar to {0} was deleted.
         /// </summary>
         internal static string DeleteSuccessfull_Message {
             get {
@@ -149,7 +149,7 @@ namespace Telerik.FileManager.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} {1}s were deleted.
+        ///   Looks up a localized string similar to {0} were deleted.
         /// </summary>
         internal static string DeleteSuccessfullPlural_Message {
             get {
@@ -226,7 +226,7 @@ namespace Telerik.FileManager.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Folder {0} was created successfully.
+        ///   Looks up a localized string similar to Folder was created successfully.
         /// </summary>
         internal static string NewFolderCreated_Message {
             get {
@@ -302,7 +302,7 @@ namespace Telerik.FileManager.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The {0} &quot;{1}&quot; was renamed successfully to &quot;{2}&quot;.
+        ///   Looks up a localized string similar to The item &quot;{0}&quot; was renamed successfully to &quot;{1}&quot;.
         /// </summary>
         internal static string RenameSuccessfull_Message {
             get {

@@ -8,9 +8,9 @@ namespace Telerik.FileManager.WebControls
     using System.Web.UI.WebControls;
     using Personalization;
     using Resources;
-    using Telerik.Cms.Engine.RemoteCaller;
     using Telerik.Cms.Web.UI;
     using Telerik.Web.UI;
+    using ErrorEventArgs = Telerik.FileManager.ErrorEventArgs;
 
 
     /// <summary>
@@ -129,10 +129,10 @@ namespace Telerik.FileManager.WebControls
             {
                 if (string.IsNullOrEmpty(this.rootFolderPath))
                 {
-                    // The trailing backslash is trimmed so the value can equal a
+                    // The trailing separator is trimmed so the value can equal a
                     // DirectoryInfo.FullName, which has none for non-root folders. FillList relies
                     // on that equality.
-                    this.rootFolderPath = System.Web.Hosting.HostingEnvironment.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath).TrimEnd('\\');
+                    this.rootFolderPath = System.Web.Hosting.HostingEnvironment.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
                 }
 
                 return this.rootFolderPath;
@@ -669,6 +669,16 @@ namespace Telerik.FileManager.WebControls
                     return this.hideFaqLink;
                 }
             }
+            /// <summary>
+            /// Shows the text in the template's "message" MessageControl with the given mode.
+            /// </summary>
+            public void ShowMessage(string message, MessageMode mode)
+            {
+                MessageControl messageControl = this.FindRequiredControl<MessageControl>("message");
+                messageControl.Message = message;
+                messageControl.Mode = mode;
+            }
+
             private void LoadOptionalControls()
             {
                 if (!this.optionalLoaded)

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.Hosting;
-using Telerik.Cms.Common;
 using Telerik.Cms.Web.UI;
 
 using Telerik.FileManager.Resources;
@@ -68,9 +67,9 @@ namespace Telerik.FileManager.WebControls
                 // empty path back.
                 if (!string.IsNullOrEmpty(this.selectedFolderName))
                 {
-                    // Trailing backslashes are stripped so comparisons with RootFolderPath match;
+                    // Trailing separators are stripped so comparisons with RootFolderPath match;
                     // for example "C:\site\docs\" becomes "C:\site\docs".
-                    return selectedFolderName.TrimEnd('\\');
+                    return selectedFolderName.TrimEnd(Path.DirectorySeparatorChar);
                 }
                 else
                     return RootFolderPath;
@@ -98,7 +97,7 @@ namespace Telerik.FileManager.WebControls
                     // The root is computed lazily from the application's physical path and then
                     // kept. Once kept, it goes into control state, so a postback does not look it
                     // up again.
-                    this.rootFolderPath = HostingEnvironment.MapPath(HttpContext.Current.Request.ApplicationPath).TrimEnd('\\');
+                    this.rootFolderPath = HostingEnvironment.MapPath(HttpContext.Current.Request.ApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
                 }
                 return this.rootFolderPath;
 
@@ -288,7 +287,7 @@ namespace Telerik.FileManager.WebControls
             DirectoryInfo selectedDir = new DirectoryInfo(this.selectedFolderName);
             // At the root the trail holds one entry. Below it, FillList builds the chain from the
             // root down to the selected folder.
-            if (selectedDir.FullName.TrimEnd('\\') != RootFolderPath)
+            if (selectedDir.FullName.TrimEnd(Path.DirectorySeparatorChar) != RootFolderPath)
             {
                 FillList(selectedDir, dics);
             }
@@ -482,7 +481,7 @@ namespace Telerik.FileManager.WebControls
             {
                 Literal literal = (Literal)sender;
                 DirectoryInfo info = new DirectoryInfo(owner.SelectedFolderName);
-                if (info.FullName.TrimEnd('\\').Equals(owner.RootFolderPath))
+                if (info.FullName.TrimEnd(Path.DirectorySeparatorChar).Equals(owner.RootFolderPath))
                 {
                     literal.Text = info.Name;
                     return;
