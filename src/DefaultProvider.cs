@@ -354,7 +354,7 @@ namespace Telerik.FileManager
                     {
                         cut = cut.Substring(0, end);
                     }
-                    desiredFullName = String.Format(@"{0}\{1} ({2}){3}",
+                    desiredFullName = String.Format("{0}" + Path.DirectorySeparatorChar + "{1} ({2}){3}",
                         parentFolderFullName, cut, count.ToString(), fi.Extension);
                 } while (File.Exists(desiredFullName));
             }
@@ -374,7 +374,7 @@ namespace Telerik.FileManager
             while (Directory.Exists(desiredFullName))
             {
                 count++;
-                desiredFullName = String.Format(@"{0}\{1} ({2})",
+                desiredFullName = String.Format("{0}" + Path.DirectorySeparatorChar + "{1} ({2})",
                     parentFolderFullName, name, count.ToString());
             }
 

@@ -186,17 +186,17 @@ namespace Telerik.FileManager
 			// Resolves the new name against the parent folder and rejects any name that would
 			// leave it. For example, "..\x.txt" resolves into the grandparent and "sub\x.txt" into
 			// a subfolder, and both throw ArgumentException. The comparison ignores letter case
-			// and trailing backslashes.
+			// and trailing separators.
 			string destination = Path.GetFullPath(Path.Combine(parent.FullName, newName));
 			string destinationFolder = Path.GetDirectoryName(destination);
 			if (destinationFolder == null
-				|| !string.Equals(destinationFolder.TrimEnd('\\'), Path.GetFullPath(parent.FullName).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+				|| !string.Equals(destinationFolder.TrimEnd(Path.DirectorySeparatorChar), Path.GetFullPath(parent.FullName).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
 			{
 				throw new ArgumentException(string.Format("Invalid file name {0}", newName), "newName");
 			}
 			// The returned path is the same concatenation that was used as the move destination.
-			Directory.Move(this.FullName, parent.FullName + "\\" + newName);
-			return parent.FullName + "\\" + newName;
+			Directory.Move(this.FullName, Path.Combine(parent.FullName, newName));
+			return Path.Combine(parent.FullName, newName);
 
 		}
 

@@ -113,7 +113,7 @@ namespace Telerik.FileManager
 			{
 				throw new ArgumentException(string.Format("Invalid folder name {0}", newName), "newName");
 			}
-			string newFullName = parentFolder.FullName + "\\" + newName;
+			string newFullName = Path.Combine(parentFolder.FullName, newName);
 			if (!string.IsNullOrEmpty(newName) &&
 				!string.Equals(Path.GetDirectoryName(Path.GetFullPath(newFullName)),
 					parentFolder.FullName.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))

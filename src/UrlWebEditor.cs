@@ -19,11 +19,10 @@ namespace Telerik.FileManager
                 string path = manageFiles.SelectedFolder.FullName;
                 if (path != string.Empty)
                 {
-                    string physicalAppPath = this.Page.Server.MapPath(this.Page.Request.ApplicationPath);
+                    string physicalAppPath = this.Page.Server.MapPath(this.Page.Request.ApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
                     if (path != physicalAppPath)
                     {
-                        if (!physicalAppPath.EndsWith(@"\"))
-                            physicalAppPath += @"\";
+                        physicalAppPath += Path.DirectorySeparatorChar;
                         path = path.Replace(physicalAppPath, @"~\");
                     }
                     else
@@ -49,7 +48,7 @@ namespace Telerik.FileManager
                     try
                     {
                         path = this.Page.Server.MapPath(path);
-                        int index = path.LastIndexOf(@"\");
+                        int index = path.LastIndexOf(Path.DirectorySeparatorChar);
                         if (index < 0)
                             return;
                         int pointIndex = path.IndexOf('.', index);

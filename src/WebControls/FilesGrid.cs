@@ -696,7 +696,7 @@ namespace Telerik.FileManager.WebControls
                     foreach (GridItem item in this.container.FileGrid.SelectedItems)
                     {
                         FileSystemInfo path = null;
-                        var filePath = new DirectoryInfo(SelectedFolderName) + "\\" + ((item as GridDataItem)["Name"].Text);
+                        var filePath = Path.Combine(SelectedFolderName, (item as GridDataItem)["Name"].Text);
                         if ((item as GridDataItem)["Icon"].Text.Equals("folder"))
                         {
                             path = manager.GetFolder(filePath);
@@ -779,10 +779,10 @@ namespace Telerik.FileManager.WebControls
                     if (link != null && !string.IsNullOrEmpty(this.selectedFolderName))
                     {
                         string selectedFolderPath = this.selectedFolderName;
-                        string appFolderPath = this.Page.Server.MapPath(this.Page.Request.ApplicationPath);
+                        string appFolderPath = this.Page.Server.MapPath(this.Page.Request.ApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
                         if (selectedFolderPath != appFolderPath)
                         {
-                            if (!appFolderPath.EndsWith("\\")) { appFolderPath += "\\"; }
+                            appFolderPath += Path.DirectorySeparatorChar;
                             selectedFolderPath = selectedFolderPath.Replace(appFolderPath, "~\\");
                         }
                         else

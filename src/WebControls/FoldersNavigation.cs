@@ -75,7 +75,7 @@ namespace Telerik.FileManager.WebControls
                 }
                 else
                 {
-                    return HostingEnvironment.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath).TrimEnd('\\');
+                    return HostingEnvironment.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
                 }
             }
             set { this.ViewState["RootFolderPath"] = value; }
@@ -504,9 +504,9 @@ namespace Telerik.FileManager.WebControls
         {
             DirectoryInfo sourceDir = new DirectoryInfo(sourceFolder);
             DirectoryInfo targetDir = new DirectoryInfo(targetFolder);
-            if (sourceDir == null || targetDir == null || string.Equals(sourceDir.FullName.TrimEnd('\\'), targetDir.FullName.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+            if (sourceDir == null || targetDir == null || string.Equals(sourceDir.FullName.TrimEnd(Path.DirectorySeparatorChar), targetDir.FullName.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 return;
-            if (sourceDir.Parent != null && string.Equals(sourceDir.Parent.FullName.TrimEnd('\\'), targetDir.FullName.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+            if (sourceDir.Parent != null && string.Equals(sourceDir.Parent.FullName.TrimEnd(Path.DirectorySeparatorChar), targetDir.FullName.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 return;
             if (targetFolder.StartsWith(sourceFolder))
                 return;
