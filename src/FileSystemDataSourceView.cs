@@ -35,6 +35,17 @@ namespace Telerik.FileManager
 			}
 		}
 
+		/// <summary>
+		/// ExecuteSelect sorts the rows by the select arguments' SortExpression.
+		/// </summary>
+		public override bool CanSort
+		{
+			get
+			{
+				return true;
+			}
+		}
+
 		protected override IEnumerable ExecuteSelect(DataSourceSelectArguments selectArgs)
 		{
 			IEnumerable retVal = null;
