@@ -362,6 +362,8 @@ namespace Telerik.FileManager.WebControls
         /// </summary>
         protected virtual void OnSelectedFolderChanged(FileSystemEventArgs e)
         {
+            // The breadcrumb is bound again for the folder that the Up button or a link chose.
+            this.ChildControlsCreated = false;
             FileSystemEventHandler eventHandler = (FileSystemEventHandler)this.Events[EventSelectedFolderChanged];
             if (eventHandler != null)
             {
