@@ -44,10 +44,16 @@ namespace Telerik.Cms.Web.UI
             return (this.FindControl(id) ?? Find(this, id)) as T;
         }
 
-        private static Control Find(Control parent, string id)
+        private Control Find(Control parent, string id)
         {
             foreach (Control child in parent.Controls)
             {
+                // A user control builds its children once it is initialized for the page.
+                UserControl template = child as UserControl;
+                if (template != null && this.owner.Page != null)
+                {
+                    template.InitializeAsUserControl(this.owner.Page);
+                }
                 Control found = child.ID == id ? child : Find(child, id);
                 if (found != null)
                 {

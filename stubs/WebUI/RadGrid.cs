@@ -119,6 +119,12 @@ namespace Telerik.Web.UI
         /// <summary>Drops the rows and binds again; the selection is cleared.</summary>
         public void Rebind()
         {
+            // A grid that its owner has already taken off the page is not bound again.
+            Control ancestor = Parent;
+            while (ancestor != null && !(ancestor is Page))
+                ancestor = ancestor.Parent;
+            if (ancestor == null)
+                return;
             ChildControlsCreated = true;
             Bind();
         }
