@@ -166,6 +166,13 @@ namespace Telerik.Web.UI
                 value = value.Substring(0, bar);
             }
             RadTreeNode node = FindNodeByValue(value);
+            if (node == null && command != "Expand")
+            {
+                // A node that the page loaded on an earlier expand and has not built again.
+                node = new RadTreeNode();
+                node.Value = value;
+                node.Tree = this;
+            }
             if (node == null) return;
             switch (command)
             {

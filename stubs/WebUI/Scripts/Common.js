@@ -29,3 +29,10 @@ window.TelerikStub = TelerikStub;
 if (typeof window.$find !== 'function') {
     window.$find = function (id) { return TelerikStub.objects[id] || null; };
 }
+// The least styling that shows a selection and a shown menu; there are no skins.
+(function () {
+    var style = document.createElement('style');
+    style.textContent = '.rgSelectedRow, .rtSelected { background: #cde; }' +
+        ' .RadMenu_Context { background: #fff; border: 1px solid #888; padding: 2px 8px; z-index: 10; } .RadMenu_Context ul { list-style: none; margin: 0; padding: 0; }';
+    (document.head || document.documentElement).appendChild(style);
+})();
