@@ -15,7 +15,7 @@ namespace Telerik.FileManager.Tests
     [Collection("alone")]
     public class ImpersonationTests
     {
-        private static string Owner(string path)
+        internal static string Owner(string path)
         {
             Process stat = Process.Start(new ProcessStartInfo("stat", "-c %U \"" + path + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
             string owner = stat.StandardOutput.ReadToEnd().Trim();

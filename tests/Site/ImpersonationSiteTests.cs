@@ -8,14 +8,6 @@ namespace Telerik.FileManager.Tests.Site
     /// <summary>Job 3 through the site: an allowed user's changes run under the configured account.</summary>
     public class ImpersonationSiteTests
     {
-        private static string Owner(string path)
-        {
-            Process stat = Process.Start(new ProcessStartInfo("stat", "-c %U \"" + path + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
-            string owner = stat.StandardOutput.ReadToEnd().Trim();
-            stat.WaitForExit();
-            return owner;
-        }
-
         [Fact]
         public void AllowedUsersWorkAsTheConfiguredAccount()
         {
@@ -32,8 +24,8 @@ namespace Telerik.FileManager.Tests.Site
                 new FileManagerPage(site.SignIn("admin").Get("/Default.aspx")).Tree(site.PathOf("allowed")).Click("<strong>Create New Folder");
                 new FileManagerPage(site.SignIn("editor").Get("/Default.aspx")).Tree(site.PathOf("denied")).Click("<strong>Create New Folder");
 
-                Assert.Equal("nobody", Owner(site.PathOf("allowed/New Folder")));
-                Assert.Equal(Environment.UserName, Owner(site.PathOf("denied/New Folder")));
+                Assert.Equal("nobody", ImpersonationTests.Owner(site.PathOf("allowed/New Folder")));
+                Assert.Equal(Environment.UserName, ImpersonationTests.Owner(site.PathOf("denied/New Folder")));
             }
         }
     }
