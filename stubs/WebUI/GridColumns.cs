@@ -161,33 +161,10 @@ namespace Telerik.Web.UI
     {
         public string Text { get; set; }
 
-        public string DataTextField { get; set; }
-
-        public string DataTextFormatString { get; set; }
-
-        public string NavigateUrl { get; set; }
-
-        [TypeConverter(typeof(StringArrayConverter))]
-        public string[] DataNavigateUrlFields { get; set; }
-
-        public string DataNavigateUrlFormatString { get; set; }
-
-        public string Target { get; set; }
-
         public override void InitializeCell(TableCell cell, GridDataItem item)
         {
             HyperLink link = new HyperLink();
-            link.Text = string.IsNullOrEmpty(DataTextField) ? Text : Format(Eval(item.DataItem, DataTextField), DataTextFormatString);
-            link.NavigateUrl = NavigateUrl;
-            if (DataNavigateUrlFields != null && DataNavigateUrlFields.Length > 0)
-            {
-                object[] values = Array.ConvertAll(DataNavigateUrlFields, f => Eval(item.DataItem, f));
-                link.NavigateUrl = string.IsNullOrEmpty(DataNavigateUrlFormatString)
-                    ? Format(values[0], null)
-                    : string.Format(CultureInfo.InvariantCulture, DataNavigateUrlFormatString, values);
-            }
-            if (!string.IsNullOrEmpty(Target))
-                link.Target = Target;
+            link.Text = Text;
             cell.Controls.Add(link);
         }
     }

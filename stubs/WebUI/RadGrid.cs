@@ -30,7 +30,6 @@ namespace Telerik.Web.UI
         {
             masterTableView = new GridTableView(this);
             ShowHeader = true;
-            AutoGenerateColumns = true;
             CellPadding = -1;
         }
 
@@ -71,6 +70,7 @@ namespace Telerik.Web.UI
 
         public bool ShowHeader { get; set; }
 
+        /// <summary>Stored only: the columns are the declared ones.</summary>
         public bool AutoGenerateColumns { get; set; }
 
         /// <summary>The table's cellpadding; -1 leaves it out.</summary>
@@ -197,15 +197,6 @@ namespace Telerik.Web.UI
                     rows.Add(row);
             }
             GridColumnCollection columns = masterTableView.Columns;
-            if (AutoGenerateColumns && columns.Count == 0 && rows.Count > 0)
-            {
-                foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(rows[0]))
-                {
-                    GridBoundColumn column = new GridBoundColumn();
-                    column.DataField = column.HeaderText = property.Name;
-                    columns.Add(column);
-                }
-            }
 
             pageCount = AllowPaging ? Math.Max(1, (rows.Count + PageSize - 1) / PageSize) : 1;
             CurrentPageIndex = Math.Max(0, Math.Min(CurrentPageIndex, pageCount - 1));

@@ -35,8 +35,6 @@ namespace Telerik.Web.UI
         internal RadTreeView Tree;
 
         public RadTreeNode() { Text = string.Empty; Value = string.Empty; }
-        public RadTreeNode(string text) : this() { Text = text; }
-        public RadTreeNode(string text, string value) : this(text) { Value = value; }
 
         public string Text { get; set; }
         public string Value { get; set; }

@@ -45,9 +45,6 @@ namespace Telerik.Web.UI
         /// <summary>The extension with its leading dot, or "" when there is none.</summary>
         public string GetExtension() { return Path.GetExtension(FileName) ?? string.Empty; }
 
-        public int ContentLength { get { return file.ContentLength; } }
-        public string ContentType { get { return file.ContentType; } }
-        public Stream InputStream { get { return file.InputStream; } }
         public void SaveAs(string fileName) { file.SaveAs(fileName); }
     }
 
