@@ -145,10 +145,11 @@ namespace Telerik.Web.UI
             binding = true;
             try
             {
+                ICollection<int> selected = ReadPostedSelection();
                 for (int pass = 0; pass < 10; pass++)
                 {
                     rebindPending = false;
-                    BindOnce(ReadPostedSelection());
+                    BindOnce(selected);
                     if (!rebindPending)
                         break;
                 }
