@@ -152,7 +152,8 @@ namespace Telerik.Web.UI
             if (box == null)
                 return;
             string posted = box.Page != null && box.Page.Request != null ? box.Page.Request.Form[box.UniqueID] : null;
-            newValues[DataField] = posted ?? box.Text;
+            string text = posted ?? box.Text;
+            newValues[DataField] = text.Length == 0 ? null : text;
         }
     }
 
