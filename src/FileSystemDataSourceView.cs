@@ -54,7 +54,7 @@ namespace Telerik.FileManager
 				return new DataView(new DataTable());
 			}
 
-			FolderInformation parentfolder = new FolderInformation(FullName);
+			FolderInformation parentfolder = new FolderInformation(new System.IO.DirectoryInfo(FullName));
 
 			if (!parentfolder.Exists)
 			{
