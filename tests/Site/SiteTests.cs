@@ -103,6 +103,10 @@ namespace Telerik.FileManager.Tests.Site
 
             page.GridMenu("Rename", page.Row("a.txt"), page.Row("a.txt"));
             string box = Regex.Match(page.Browser.Html, @"name=""([^""]+\$Name)""").Groups[1].Value;
+            page.Browser.Post(null, null, box, string.Empty, "submit", string.Empty);
+            Assert.Equal("You should enter some text in order to rename a file or folder", page.Message);
+            Assert.True(File.Exists(Path.Combine(root, "a.txt")));
+            page.GridMenu("Rename", page.Row("a.txt"), page.Row("a.txt"));
             page.Browser.Post(null, null, box, "b.txt", "submit", string.Empty);
             Assert.Contains("already exists", page.Message);
             page.Browser.Post(null, null, box, "c.txt", "submit", string.Empty);
@@ -198,7 +202,9 @@ namespace Telerik.FileManager.Tests.Site
             Assert.Equal(new[] { "a.txt", "b.txt", "c" }, names());
             browser.Post("filesView", "Sort$Name");
             Assert.Equal(new[] { "c", "b.txt", "a.txt" }, names());
-            Assert.DoesNotContain("<td>a.txt</td>", site.SignIn("admin").Get("/DataSources.aspx?folder=none").Html);
+            browser = site.SignIn("admin").Get("/DataSources.aspx?folder=none");
+            Assert.Equal(HttpStatusCode.OK, browser.Status);
+            Assert.Empty(names());
         }
 
         [Fact]
