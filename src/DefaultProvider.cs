@@ -287,14 +287,16 @@ namespace Telerik.FileManager
             {
                 // A folder source is copied recursively to a free folder name under targetName,
                 // and a file source to a free file name; if the source is neither, nothing is
-                // copied.
+                // copied and false is returned.
                 if (Directory.Exists(sourceName))
                 {
                     FileSystem.CopyDirectory(sourceName, GetNewFolderName(targetName, objName));
+                    return true;
                 }
                 else if (File.Exists(sourceName))
                 {
                     File.Copy(sourceName, GetNewFileName(targetName, objName));
+                    return true;
                 }
             }
             finally
@@ -458,7 +460,7 @@ namespace Telerik.FileManager
             try
             {
                 file.Delete();
-                return file.Exists;
+                return !File.Exists(file.FullName);
             }
             catch
             {
@@ -476,7 +478,7 @@ namespace Telerik.FileManager
             try
             {
                 dir.Delete(true);
-                return dir.Exists;
+                return !Directory.Exists(dir.FullName);
             }
             catch
             {

@@ -86,8 +86,8 @@ namespace Telerik.FileManager.Tests
             string single = Make("single");
 
             manager.DeleteFileSystemObjects(new List<FileSystemInfo> { new DirectoryInfo(folder), new FileInfo(file) });
-            manager.DeleteFile(new FileInfo(other));
-            manager.DeleteDirectory(new DirectoryInfo(single));
+            Assert.True(manager.DeleteFile(new FileInfo(other)));
+            Assert.True(manager.DeleteDirectory(new DirectoryInfo(single)));
 
             Assert.Empty(Directory.GetFileSystemEntries(root));
         }
@@ -114,9 +114,10 @@ namespace Telerik.FileManager.Tests
             Make("docs/a.txt", "a");
             string file = Make("b.txt", "b");
 
-            manager.CopyFileSystemObject(folder, root, "docs");
-            manager.CopyFileSystemObject(file, root, "b.txt");
-            manager.CopyFileSystemObject(file, folder, "b.txt");
+            Assert.True(manager.CopyFileSystemObject(folder, root, "docs"));
+            Assert.True(manager.CopyFileSystemObject(file, root, "b.txt"));
+            Assert.True(manager.CopyFileSystemObject(file, folder, "b.txt"));
+            Assert.False(manager.CopyFileSystemObject(Path.Combine(root, "none"), root, "none"));
 
             Assert.Equal("a", File.ReadAllText(Path.Combine(root, "docs (1)", "a.txt")));
             Assert.Equal("b", File.ReadAllText(Path.Combine(root, "b (1).txt")));

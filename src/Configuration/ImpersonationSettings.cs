@@ -317,14 +317,15 @@ namespace Telerik.FileManager.Configuration
         }
 
         /// <summary>
-        /// Writes back edited copies first, then reports a change if the element or either list was
-        /// modified. UpdateUsersRoles reads both properties, which also makes sure _Users and
+        /// Writes back edited copies first, then reports a change if the action, the element or
+        /// either list was modified. UpdateUsersRoles reads both properties, which also makes sure _Users and
         /// _Roles are populated before they are used here.
         /// </summary>
         protected override bool IsModified()
         {
             UpdateUsersRoles();
-            if (!base.IsModified() &&
+            if (!_ActionModified &&
+               !base.IsModified() &&
                !_Users.IsModified &&
                !_Roles.IsModified)
             {
@@ -428,6 +429,7 @@ namespace Telerik.FileManager.Configuration
 
         protected override void ResetModified()
         {
+            _ActionModified = false;
             base.ResetModified();
         }
 
