@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.UI;
@@ -18,9 +20,11 @@ namespace Telerik.FileManager
 		private string fullName = string.Empty;
 		private string[] filter;
 		private List<string> extensionsList;
+		private Control owner;
 
 		public FileSystemDataSourceView(IDataSource owner, string name) : base(owner, DefaultViewName)
 		{
+			this.owner = owner as Control;
 		}
 
 		internal string FullName
@@ -126,6 +130,14 @@ namespace Telerik.FileManager
 
 			dt.AcceptChanges();
 			DataView dv = new DataView(dt);
+			// The filter parameters' values fill the expression's {0}, {1}, ... placeholders.
+			if (FilterExpression.Length > 0)
+			{
+				IOrderedDictionary values = FilterParameters.GetValues(HttpContext.Current, this.owner);
+				object[] args = new object[values.Count];
+				values.Values.CopyTo(args, 0);
+				dv.RowFilter = string.Format(CultureInfo.InvariantCulture, FilterExpression, args);
+			}
 			if (selectArgs.SortExpression != string.Empty)
 			{
 				dv.Sort = selectArgs.SortExpression;

@@ -1,12 +1,19 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Web.UI;
 using Telerik.FileManager;
 using Xunit;
 
 namespace Telerik.FileManager.Tests
 {
-    /// <summary>Job 13: FileInformation and FolderInformation.</summary>
+    /// <summary>
+    /// Job 13: FileInformation and FolderInformation; job 11's filter. Run after the others: once
+    /// a data source has run, Mono no longer finds the library's section in the tests'
+    /// configuration file, so the other tests must have read it first.
+    /// </summary>
+    [Collection("alone")]
     public class FileSystemItemTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "fm-" + Guid.NewGuid().ToString("N"));
@@ -37,6 +44,20 @@ namespace Telerik.FileManager.Tests
             Assert.Equal(root, file.Parent.FullName);
             Assert.Throws<Exception>(() => new FolderInformation(Path.Combine(root, "none")));
             Assert.Throws<Exception>(() => new FileInformation(Path.Combine(root, "none.txt")));
+        }
+
+        [Fact]
+        public void FileSystemDataSourceKeepsTheEntriesItsFilterMatches()
+        {
+            FileSystemDataSource source = new FileSystemDataSource { FullName = root };
+            source.FilterParameters.Add("type", "file");
+            FileSystemDataSourceView view = (FileSystemDataSourceView)((IDataSource)source).GetView(string.Empty);
+            view.FilterExpression = "Type = '{0}'";
+            string[] names = null;
+
+            view.Select(DataSourceSelectArguments.Empty, rows => names = ((DataView)rows).Cast<DataRowView>().Select(r => (string)r["Name"]).ToArray());
+
+            Assert.Equal(new[] { "a.txt" }, names);
         }
 
         [Fact]
