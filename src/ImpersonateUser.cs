@@ -1,8 +1,8 @@
 /*
  * Logs a configured Windows account on and impersonates it for the current thread, then undoes the
- * impersonation; DefaultProvider uses it around each file operation. The token handle and
- * impersonation context are static, so every instance and every thread share the last ones set.
- * UndoImpersonation acts on whatever Impersonate last stored.
+ * impersonation; DefaultProvider uses it around each file operation. Each instance keeps
+ * its own token handle and impersonation context, and UndoImpersonation acts on what its own
+ * Impersonate stored.
  */
 namespace Telerik.FileManager
 {
@@ -30,8 +30,8 @@ namespace Telerik.FileManager
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool CloseHandle(IntPtr handle);
 
-        private static IntPtr tokenHandle = new IntPtr(0);
-        private static WindowsImpersonationContext impersonatedUser;
+        private IntPtr tokenHandle = new IntPtr(0);
+        private WindowsImpersonationContext impersonatedUser;
 
         private string domain;
         private string username;
@@ -87,8 +87,10 @@ namespace Telerik.FileManager
                     throw new Win32Exception(returnValue);
                 }
 
-                WindowsIdentity identity = new WindowsIdentity(tokenHandle);
-                impersonatedUser = identity.Impersonate();
+                using (WindowsIdentity identity = new WindowsIdentity(tokenHandle))
+                {
+                    impersonatedUser = identity.Impersonate();
+                }
                 return true;
             }
             catch

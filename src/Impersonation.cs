@@ -93,6 +93,7 @@ namespace Telerik.FileManager
                     {
                         tempWindowsIdentity = new WindowsIdentity(token_duplicate);
                         impersonationContext = tempWindowsIdentity.Impersonate();
+                        tempWindowsIdentity.Dispose();
                         if (impersonationContext != null)
                         {
                             CloseHandle(logon_token);
