@@ -279,8 +279,15 @@ namespace Telerik.FileManager.WebControls
             this.Controls.Clear();
             container = new FileGridContainer(this);
 
-            // Add template
-            if (this.template == null)
+            // A provider set after init, or restored from control state, gets its own manager.
+            if (this.manager == null || this.manager.Provider.Name != this.providerName)
+            {
+                this.manager = new FileManager(this.providerName);
+            }
+
+            // Add template; the provider's or the default one is chosen on every build
+            ITemplate template = this.template;
+            if (template == null)
             {
                 if (this.Page != null)
                 {
@@ -288,16 +295,16 @@ namespace Telerik.FileManager.WebControls
 
                     if (System.IO.File.Exists(this.Page.MapPath(templatePath)))
                     {
-                        this.template = this.Page.LoadTemplate(templatePath);
+                        template = this.Page.LoadTemplate(templatePath);
                     }
                 }
 
-                if (this.template == null)
+                if (template == null)
                 {
-                    this.template = new DefaultTemplate(); ;
+                    template = new DefaultTemplate(); ;
                 }
             }
-            this.template.InstantiateIn(container);
+            template.InstantiateIn(container);
 
             FileSystemDataSource filesSource = new FileSystemDataSource();
             filesSource.ID = "filesSource";

@@ -228,9 +228,15 @@ namespace Telerik.FileManager.WebControls
             this.Controls.Clear();
             this.container = new FileUploadContainer(this);
 
+            // A provider set after init, or restored from control state, gets its own manager.
+            if (this.manager == null || this.manager.Provider.Name != this.providerName)
+                this.manager = new FileManager(this.providerName);
+
             // Template precedence is an explicitly set Template, then the provider's template file
-            // if it exists on disk, then DefaultTemplate.
-            if (this.template == null)
+            // if it exists on disk, then DefaultTemplate. The last two are chosen on every build,
+            // so that they follow the provider.
+            ITemplate template = this.template;
+            if (template == null)
             {
                 if (this.Page != null)
                 {
@@ -238,17 +244,17 @@ namespace Telerik.FileManager.WebControls
                     // The provider path is mapped and checked first, so a missing file falls back
                     // to the default layout instead of failing in LoadTemplate.
                     if (System.IO.File.Exists(this.Page.MapPath(templatePath)))
-                        this.template = this.Page.LoadTemplate(templatePath);
+                        template = this.Page.LoadTemplate(templatePath);
                 }
 
-                if (this.template == null)
-                    this.template = new DefaultTemplate();
+                if (template == null)
+                    template = new DefaultTemplate();
             }
 
             // The template must be instantiated before the buttons are looked up. The container
             // finds them by ID, and any template has to supply uploadButton, cancelUploadButton,
             // cancelUploadButton1 and uploader.
-            this.template.InstantiateIn(this.container);
+            template.InstantiateIn(this.container);
 
             this.container.UploadButton.Click += new EventHandler(btnUpload_Click);
             // Both go-back buttons share the same command name and handler, so either one raises

@@ -265,23 +265,25 @@ namespace Telerik.FileManager.WebControls
 			this.container = new DefaultContainer(this);
 
             // In the Control Panel, use ascx template if it exists, 
-            // otherwise (for example in Content Editor) use default template
-            if (this.template == null)
+            // otherwise (for example in Content Editor) use default template; either is chosen
+            // on every build, so that it follows the provider
+            ITemplate template = this.template;
+            if (template == null)
             {
                 if (this.Page != null)
                 {
                     string templateLocation = this.manager.Provider.CtrlPnlFolderNavigationTemplate;
                     if (File.Exists(this.Page.MapPath(templateLocation)))
                     {
-                        this.template = Page.LoadTemplate(templateLocation);
+                        template = Page.LoadTemplate(templateLocation);
                     }
                 }
-                if (this.template == null)
+                if (template == null)
                 {
-                    this.template = new DefaultTemplate();
+                    template = new DefaultTemplate();
                 }
             }
-            this.template.InstantiateIn(this.container);
+            template.InstantiateIn(this.container);
 
 			if (this.container.FoldersTree != null)
 			{

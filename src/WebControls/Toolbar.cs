@@ -242,28 +242,34 @@ namespace Telerik.FileManager.WebControls
             Controls.Clear();
             this.container = new ToolbarContainer(this);
 
-            if (this.template == null)
+            // A provider set after init gets its own manager.
+            if (manager == null || manager.Provider.Name != providerName)
+                manager = new FileManager(providerName);
+
+            ITemplate template = this.template;
+            if (template == null)
             {
                 if (Page != null)
                 {
                     // A template file named by the provider is used only when it exists on disk.
-                    // Otherwise the built-in default template is used.
+                    // Otherwise the built-in default template is used. Either is chosen on every
+                    // build, so that it follows the provider.
                     string controlPath = manager.Provider.CtrlPnlToolbarTemplate;
                     if (File.Exists(Page.MapPath(controlPath)))
                     {
-                        this.template = Page.LoadTemplate(controlPath);
+                        template = Page.LoadTemplate(controlPath);
                     }
                 }
                 if (template == null)
                 {
-                    this.template = new DefaultTemplate();
+                    template = new DefaultTemplate();
                 }
             }
 
             // The template must supply controls with IDs backendBreadcrumb, folderUpButton,
             // uploadButton, newFolderButton, message, buttonsArea and instructions, since the
             // container looks each one up by ID.
-            this.template.InstantiateIn(this.container);
+            template.InstantiateIn(this.container);
             this.container.Breadcrumb.ItemCommand += new RepeaterCommandEventHandler(breadcrumb_ItemCommand);
             this.container.FolderUpButton.Click += new EventHandler(btnFolderUp_Click);
             this.container.UploadButton.Click += new EventHandler(btnUploadFile_Click);
