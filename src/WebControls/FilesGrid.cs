@@ -630,7 +630,7 @@ namespace Telerik.FileManager.WebControls
 
                 if (oldName != newName && !string.IsNullOrEmpty(newName))
                 {
-                    if (oldName.Contains("."))
+                    if (File.Exists(Path.Combine(this.SelectedFolderName, oldName)))
                     {
                         var filePath = new FileInfo(Path.Combine(this.SelectedFolderName, oldName));
                         if (this.RenameFile(filePath, oldName, newName))

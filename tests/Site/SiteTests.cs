@@ -99,6 +99,7 @@ namespace Telerik.FileManager.Tests.Site
         {
             string root = Folder("t7", "a.txt", "b.txt");
             Folder("t7/d");
+            Folder("t7/v1.0");
             FileManagerPage page = Open(root);
 
             page.GridMenu("Rename", page.Row("a.txt"), page.Row("a.txt"));
@@ -111,6 +112,10 @@ namespace Telerik.FileManager.Tests.Site
             Assert.Contains("already exists", page.Message);
             page.Browser.Post(null, null, box, "c.txt", "submit", string.Empty);
             Assert.Equal("The item \"a.txt\" was renamed successfully to \"c.txt\"", page.Message);
+            page.GridMenu("Rename", page.Row("v1.0"), page.Row("v1.0"));
+            box = Regex.Match(page.Browser.Html, @"name=""([^""]+\$Name)""").Groups[1].Value;
+            page.Browser.Post(null, null, box, "v2", "submit", string.Empty);
+            Assert.Equal("The item \"v1.0\" was renamed successfully to \"v2\"", page.Message);
 
             page.GridMenu("Copy", page.Row("b.txt"), page.Row("b.txt"));
             page.GridMenu("Paste", page.Row("d"), page.Row("d"));
@@ -119,7 +124,7 @@ namespace Telerik.FileManager.Tests.Site
             Assert.True(File.Exists(Path.Combine(root, "b (1).txt")));
 
             page.GridMenu("Delete", page.Row("c.txt"), page.Row("c.txt"), page.Row("d"));
-            Assert.Equal(new[] { "b (1).txt", "b.txt" }, Directory.GetFileSystemEntries(root).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "b (1).txt", "b.txt", "v2" }, Directory.GetFileSystemEntries(root).Select(Path.GetFileName).OrderBy(n => n));
             Assert.EndsWith(" were deleted", page.Message);
         }
 
