@@ -115,7 +115,10 @@ namespace Telerik.FileManager.WebControls
                 if (Directory.Exists(value))
                 {
                     this.selectedFolderName = value;
-                    this.SelectNodeByValue(this.selectedFolderName);
+                    // Before the child controls exist there is no tree; it is built with the
+                    // selection.
+                    if (this.container != null)
+                        this.SelectNodeByValue(this.selectedFolderName);
                     this.ChildControlsCreated = false;
                 }
             }

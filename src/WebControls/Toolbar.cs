@@ -288,9 +288,8 @@ namespace Telerik.FileManager.WebControls
         private void BindBreadcrumb()
         {
             List<DirectoryInfo> dics = new List<DirectoryInfo>();
-            // This reads the raw field, not the SelectedFolderName property, so the path has not
-            // been trimmed and has not fallen back to the root.
-            DirectoryInfo selectedDir = new DirectoryInfo(this.selectedFolderName);
+            // With no folder selected, the SelectedFolderName property falls back to the root.
+            DirectoryInfo selectedDir = new DirectoryInfo(this.SelectedFolderName);
             // At the root the trail holds one entry. Below it, FillList builds the chain from the
             // root down to the selected folder.
             if (selectedDir.FullName.TrimEnd(Path.DirectorySeparatorChar) != RootFolderPath)
