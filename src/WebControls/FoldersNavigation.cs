@@ -60,7 +60,9 @@ namespace Telerik.FileManager.WebControls
         public DirectoryInfo RootFolder
         {
             get{ return new DirectoryInfo(this.RootFolderPath);}
-            set { this.RootFolderPath = value.FullName; }
+            // RootFolderPath holds a virtual path, so the folder is stored as its path under the
+            // application.
+            set { this.RootFolderPath = (value.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).Replace(HostingEnvironment.ApplicationPhysicalPath, "~/").Replace('\\', '/'); }
         }
 
         [System.ComponentModel.Category("Behavior")]
@@ -71,7 +73,7 @@ namespace Telerik.FileManager.WebControls
                 object val = this.ViewState["RootFolderPath"];
                 if (val != null)
                 {
-                    return HostingEnvironment.MapPath((string)val);
+                    return HostingEnvironment.MapPath((string)val).TrimEnd(Path.DirectorySeparatorChar);
                 }
                 else
                 {

@@ -172,6 +172,12 @@ namespace Telerik.FileManager.Tests.Site
 
             page.TreeMenu("UploadFile", Path.Combine(root, "one"));
             Assert.Contains("type=\"file\"", page.Browser.Html);
+
+            File.WriteAllText(site.PathOf("Root.aspx"), @"<%@ Page Language=""C#"" %><script runat=""server"">
+protected void Page_Init(object sender, EventArgs e) { tree.RootFolder = new System.IO.DirectoryInfo(Server.MapPath(""~/t9/one"")); }
+</script><html><body><form runat=""server""><fm:FoldersNavigation ID=""tree"" runat=""server"" /></form></body></html>");
+            Browser rooted = site.SignIn("admin").Get("/Root.aspx");
+            Assert.Contains("data-value=\"" + Path.Combine(root, "one", "three") + "\"", rooted.Html);
         }
 
         [Fact]
