@@ -381,13 +381,14 @@ namespace Telerik.FileManager.WebControls
             List<string> files = null;
             try
             {
-                // Any exception from the upload is shown in the message control and ends the
-                // handler. The Error event is not raised here.
+                // Any exception from the upload is shown in the message control, raises Error and
+                // ends the handler.
                 files = this.manager.UploadFiles(this.SelectedFolder, this.container.Uploader);
             }
             catch (Exception ex)
             {
                 this.container.ShowMessage(ex.Message, MessageMode.Error);
+                this.OnError(new ErrorEventArgs(ex.Message));
                 return;
             }
 

@@ -515,7 +515,7 @@ namespace Telerik.FileManager.WebControls
                 return;
             if (sourceDir.Parent != null && string.Equals(sourceDir.Parent.FullName.TrimEnd(Path.DirectorySeparatorChar), targetDir.FullName.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 return;
-            if (targetFolder.StartsWith(sourceFolder))
+            if ((targetFolder + Path.DirectorySeparatorChar).StartsWith(sourceFolder + Path.DirectorySeparatorChar))
                 return;
             try
             {
@@ -593,7 +593,8 @@ namespace Telerik.FileManager.WebControls
 		#region Widget Events
 		private void submit_Command(object sender, CommandEventArgs e)
 		{
-			if (selectedNode.Value.IndexOf(',') > -1)
+			// A drop posts "source,target"; a click posts the folder, whose name may hold a comma.
+			if (selectedNode.Value.IndexOf(',') > -1 && !Directory.Exists(selectedNode.Value))
 			{
 				string[] parts = selectedNode.Value.Split(',');
 				string source = parts[0];
