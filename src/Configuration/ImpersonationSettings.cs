@@ -318,8 +318,8 @@ namespace Telerik.FileManager.Configuration
 
         /// <summary>
         /// Writes back edited copies first, then reports a change if the action, the element or
-        /// either list was modified. UpdateUsersRoles reads both properties, which also makes sure _Users and
-        /// _Roles are populated before they are used here.
+        /// either list was modified. UpdateUsersRoles reads both properties, which also makes sure
+        /// _Users and _Roles are populated before they are used here.
         /// </summary>
         protected override bool IsModified()
         {
