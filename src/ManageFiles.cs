@@ -195,8 +195,8 @@ namespace Telerik.FileManager
                     // Rows whose Icon cell reads "folder", in any letter case, are skipped so that
                     // only files are returned. Each value is the Name cell's text exactly as the
                     // grid holds it.
-                    if (!((GridEditableItem)filesGridItem)["Icon"].Text.Equals("folder", StringComparison.OrdinalIgnoreCase))
-                        items.Add(((GridEditableItem)filesGridItem)["Name"].Text);
+                    if (!filesGridItem["Icon"].Text.Equals("folder", StringComparison.OrdinalIgnoreCase))
+                        items.Add(filesGridItem["Name"].Text);
                 }
                 return (string[])items.ToArray(typeof(string));
             }

@@ -301,7 +301,7 @@ namespace Telerik.FileManager.WebControls
 
                 if (template == null)
                 {
-                    template = new DefaultTemplate(); ;
+                    template = new DefaultTemplate();
                 }
             }
             template.InstantiateIn(container);
@@ -761,10 +761,10 @@ namespace Telerik.FileManager.WebControls
 
                 var element = (GridDataItem)item;
 
-                bool isFolder = (element)["Icon"].Text.Equals("folder");
+                bool isFolder = element["Icon"].Text.Equals("folder");
 
                 System.Web.UI.WebControls.Image imgIcon = new System.Web.UI.WebControls.Image();
-                string path = this.GetIcon((element)["Icon"].Text);
+                string path = this.GetIcon(element["Icon"].Text);
                 if (File.Exists(this.Page.Server.MapPath(path)))
                 {
                     imgIcon.ImageUrl = path;
@@ -775,14 +775,14 @@ namespace Telerik.FileManager.WebControls
                 }
 
                 if (element.OwnerTableView.Columns.FindByUniqueNameSafe("Icon") != null)
-                    (element)["Icon"].Controls.Add(imgIcon);
+                    element["Icon"].Controls.Add(imgIcon);
                 if (element.OwnerTableView.Columns.FindByUniqueNameSafe("Size") != null)
-                    (element)["Size"].Text = (isFolder) ? "&nbsp;" : (element)["Size"].Text + " KB";
+                    element["Size"].Text = (isFolder) ? "&nbsp;" : element["Size"].Text + " KB";
                 if (element.OwnerTableView.Columns.FindByUniqueNameSafe("Extension") != null)
-                    (element)["Extension"].Text = (isFolder) ? "File Folder" : (element)["Icon"].Text + " File";
-                if (element.OwnerTableView.Columns.FindByUniqueNameSafe("DownloadLink") != null && (element)["DownloadLink"].Controls.Count > 0)
+                    element["Extension"].Text = (isFolder) ? "File Folder" : element["Icon"].Text + " File";
+                if (element.OwnerTableView.Columns.FindByUniqueNameSafe("DownloadLink") != null && element["DownloadLink"].Controls.Count > 0)
                 {
-                    var link = (element)["DownloadLink"].Controls[0] as HyperLink;
+                    var link = element["DownloadLink"].Controls[0] as HyperLink;
                     if (link != null && !string.IsNullOrEmpty(this.selectedFolderName))
                     {
                         string selectedFolderPath = this.selectedFolderName;
@@ -801,9 +801,9 @@ namespace Telerik.FileManager.WebControls
 
                         if (!selectedFolderPath.EndsWith("/")) { selectedFolderPath += "/"; }
 
-                        if (!isFolder && this.IsDownloadable(selectedFolderPath + (element)["Name"].Text))
+                        if (!isFolder && this.IsDownloadable(selectedFolderPath + element["Name"].Text))
                         {
-                            link.NavigateUrl = selectedFolderPath + (element)["Name"].Text;
+                            link.NavigateUrl = selectedFolderPath + element["Name"].Text;
                         }
                         else
                         {
@@ -816,15 +816,15 @@ namespace Telerik.FileManager.WebControls
                 {
                     if (isFolder)
                     {
-                        (element)["Name"].Controls.Clear();
+                        element["Name"].Controls.Clear();
 
                         LinkButton lb = new LinkButton();
                         lb.ID = "btnOpenFolder";
-                        lb.Text = (element)["Name"].Text;
+                        lb.Text = element["Name"].Text;
                         lb.CommandName = "Open";
                         lb.CommandArgument = ((DataRowView)item.DataItem)["FullName"].ToString();
                         lb.Command += new CommandEventHandler(OpenFolder);
-                        (element)["Name"].Controls.Add(lb);
+                        element["Name"].Controls.Add(lb);
                     }
                 }
             }
@@ -856,9 +856,9 @@ namespace Telerik.FileManager.WebControls
         {
             foreach (GridDataItem item in this.container.FileGrid.SelectedItems)
             {
-                if (item.RowIndex == rowId && (item)["Icon"].Text.Equals("folder"))
+                if (item.RowIndex == rowId && item["Icon"].Text.Equals("folder"))
                 {
-                    return Path.Combine(this.selectedFolderName, (item)["Name"].Text);
+                    return Path.Combine(this.selectedFolderName, item["Name"].Text);
                 }
             }
 
