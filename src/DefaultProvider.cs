@@ -162,21 +162,21 @@ namespace Telerik.FileManager
                     // otherwise.
                     CombineInFolder(targetDir.FullName, file.GetNameWithoutExtension() + file.GetExtension());
                     string pathToSave = CombineInFolder(targetDir.FullName, file.GetNameWithoutExtension());
-                    String origPath = pathToSave;
+                    String candidatePath = pathToSave;
 
                     // Without overwrite, a numbered suffix is added until the name is free. If
                     // "report.pdf" and "report (1).pdf" both exist, the count reaches 2 and the
                     // file is saved as "report (2).pdf".
                     if (!uploader.OverwriteExistingFiles) 
                     {
-                        while (System.IO.File.Exists(origPath + file.GetExtension()))
+                        while (System.IO.File.Exists(candidatePath + file.GetExtension()))
                         {
                             sameNameFilesCount++;
-                            origPath = pathToSave + " (" + sameNameFilesCount.ToString() + ")";
+                            candidatePath = pathToSave + " (" + sameNameFilesCount.ToString() + ")";
                         }
                     }
 
-                    file.SaveAs(origPath + file.GetExtension());
+                    file.SaveAs(candidatePath + file.GetExtension());
 
                     // Rebuilds the bare name with the same suffix that was used on disk, so the
                     // returned list matches the saved files.

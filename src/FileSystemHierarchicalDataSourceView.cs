@@ -33,8 +33,8 @@ namespace Telerik.FileManager
 					DirectoryInfo di = new DirectoryInfo(dirPath);
 					FileSystemHierarchicalEnumerable enumerator =
 						new FileSystemHierarchicalEnumerable();
-					FileSystemInfo[] uberArray = di.GetFileSystemInfos();
-					foreach (FileSystemInfo item in uberArray)
+					FileSystemInfo[] entries = di.GetFileSystemInfos();
+					foreach (FileSystemInfo item in entries)
 					{
 						enumerator.Add(new FileSystemHierarchyData(item));
 					}

@@ -358,10 +358,10 @@ namespace Telerik.FileManager.WebControls
         {
             if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
             {
-                ITextControl folderNameLabel = (ITextControl)e.Item.FindControl("fileName");
-                if (folderNameLabel != null)
+                ITextControl fileNameLabel = (ITextControl)e.Item.FindControl("fileName");
+                if (fileNameLabel != null)
                 {
-                    folderNameLabel.Text = (string)e.Item.DataItem;
+                    fileNameLabel.Text = (string)e.Item.DataItem;
                 }
             }
         }

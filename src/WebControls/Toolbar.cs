@@ -287,21 +287,21 @@ namespace Telerik.FileManager.WebControls
 
         private void BindBreadcrumb()
         {
-            List<DirectoryInfo> dics = new List<DirectoryInfo>();
+            List<DirectoryInfo> dirs = new List<DirectoryInfo>();
             // With no folder selected, the SelectedFolderName property falls back to the root.
             DirectoryInfo selectedDir = new DirectoryInfo(this.SelectedFolderName);
             // At the root the trail holds one entry. Below it, FillList builds the chain from the
             // root down to the selected folder.
             if (selectedDir.FullName.TrimEnd(Path.DirectorySeparatorChar) != RootFolderPath)
             {
-                FillList(selectedDir, dics);
+                FillList(selectedDir, dirs);
             }
             else
             {
-                dics.Add(selectedDir);
+                dirs.Add(selectedDir);
             }
 
-            container.Breadcrumb.DataSource = dics;
+            container.Breadcrumb.DataSource = dirs;
             container.Breadcrumb.DataBind();
         }
 
