@@ -52,7 +52,6 @@ namespace Telerik.FileManager
 
 		protected override IEnumerable ExecuteSelect(DataSourceSelectArguments selectArgs)
 		{
-			IEnumerable retVal = null;
 			if (string.IsNullOrEmpty(FullName))
 			{
 				return new DataView(new DataTable());
@@ -142,8 +141,7 @@ namespace Telerik.FileManager
 			{
 				dv.Sort = selectArgs.SortExpression;
 			}
-			retVal = dv;
-			return retVal;
+			return dv;
 		}
 
 		private string GetKnownExtension(string extension)

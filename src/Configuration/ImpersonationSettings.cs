@@ -19,8 +19,6 @@ namespace Telerik.FileManager.Configuration
     using System.Web;
     using System.Xml;
 
-    using Debugger = System.Diagnostics.Debugger;
-
     /// <summary>
     /// Exposes the username, the password and the rules; the property set is fixed in the static
     /// constructor and shared by every instance through Properties.
@@ -229,8 +227,6 @@ namespace Telerik.FileManager.Configuration
                             index =  ruleuser.IndexOfAny(new char[2]{'*', '?'});
                             if (index >= 0)
                             {
-                                char badchar = ruleuser[index];
-                                badchar.ToString(CultureInfo.InvariantCulture);
                                 throw new ConfigurationErrorsException("Rule names cannot contain chars");
                             }
                         }
@@ -247,18 +243,15 @@ namespace Telerik.FileManager.Configuration
                     }
                 }
 
-                int rolelen;
                 if (Roles.Count > 0)
                 {
                     foreach (string rolename in Roles)
                     {
-                        rolelen = rolename.Length;
-                        if (rolelen > 0)
+                        if (rolename.Length > 0)
                         {
                             index = rolename.IndexOfAny(new char[2] { '*', '?' });
                             if (index >= 0)
                             {
-                                rolename[index].ToString(CultureInfo.InvariantCulture);
                                 throw new ConfigurationErrorsException("Rule names cannot contain chars");
                             }
                         }
